@@ -36,16 +36,25 @@ public sealed class ExampleSite : IDisposable
         mServer = Process.Start(start)!;
         Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/Example.asmx/") };
 
-        for (var clock = Stopwatch.StartNew(); ; Thread.Sleep(500))
+        for (var clock = Stopwatch.StartNew(); !Answers(); Thread.Sleep(500))
         {
-            try
+            if (mServer.HasExited || clock.Elapsed > TimeSpan.FromMinutes(3))
             {
-                if (Client.GetAsync("Echo").Result.IsSuccessStatusCode)
-                    return;
+                mServer.Kill(true);
+                throw new InvalidOperationException("example/start did not serve the site");
             }
-            catch (AggregateException) when (!mServer.HasExited && clock.Elapsed < TimeSpan.FromMinutes(3))
-            {
-            }
+        }
+    }
+
+    bool Answers()
+    {
+        try
+        {
+            return Client.GetAsync("Echo").Result.IsSuccessStatusCode;
+        }
+        catch (AggregateException)
+        {
+            return false;
         }
     }
 
