@@ -162,7 +162,7 @@ namespace TELTATRO.WebServiceKit
             jsonString.Append(" );");
             string jsonOutput = jsonString.ToString();
 
-            Context.Response.ContentType = "text/json";
+            Context.Response.ContentType = "text/javascript";
             // nosniff stops the browser from reading the reply as a type other than the declared
             // one.
             Context.Response.AddHeader("X-Content-Type-Options", "nosniff");

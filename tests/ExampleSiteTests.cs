@@ -22,7 +22,7 @@ public class ExampleSiteTests(ExampleSite site) : IClassFixture<ExampleSite>
             "Echo?OnComplete=cb&ScriptID=7&text=hi%20there&count=5&when=2026-12-13%2010:00:00%20UTC");
         string body = await response.Content.ReadAsStringAsync();
 
-        Assert.Equal("text/json", response.Content.Headers.ContentType?.MediaType);
+        Assert.Equal("text/javascript", response.Content.Headers.ContentType?.MediaType);
         Assert.Equal("nosniff", Assert.Single(response.Headers.GetValues("X-Content-Type-Options")));
         Assert.StartsWith("cb( \"7\", {\"text\":\"hi there\",\"count\":5,\"when\":\"2026-12-13T10:00:00\",", body);
         Assert.Matches("\"requestUrl\":\"[^\"]*/Example\\.asmx\",\"tempPath\":\"[^\"]*/App_Data/Temp\"} \\);$", body);
