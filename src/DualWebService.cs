@@ -96,7 +96,7 @@ namespace TELTATRO.WebServiceKit
             methodName = requestUri.Segments[queryIndex - 1];
             ProcessMethod( methodName );
 
-            // Return the jason object for consumption.
+            // Return the json object for consumption.
 
             BuildJsonOutput();
         }

@@ -96,7 +96,7 @@ namespace TELTATRO.WebServiceKit
         private static WebApplication smShared;
         #endregion
 
-        #region Request UR 
+        #region Request URL
 
         /// <summary>
         /// Returns the url for this service.
