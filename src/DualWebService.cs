@@ -56,7 +56,7 @@ namespace TELTATRO.WebServiceKit
         /// </summary>
         public void ProcessRequest( HttpContext context )
         {
-            int queryIndex;
+            int segmentCount;
             string methodName;
             Uri requestUri;
 
@@ -89,11 +89,11 @@ namespace TELTATRO.WebServiceKit
             // which indicates the method name set out in the message.
 
             requestUri = context.Request.Url;
-            queryIndex = requestUri.Segments.Length;
+            segmentCount = requestUri.Segments.Length;
             // The method name is the last path segment. For "/Svc.asmx/GetItems" the segments are
             // "/", "Svc.asmx/" and "GetItems", so the name is "GetItems". A trailing slash would
             // leave the slash in the name.
-            methodName = requestUri.Segments[queryIndex - 1];
+            methodName = requestUri.Segments[segmentCount - 1];
             ProcessMethod( methodName );
 
             // Return the json object for consumption.
