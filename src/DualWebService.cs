@@ -146,7 +146,7 @@ namespace TELTATRO.WebServiceKit
 
             // Now, construct the complete message to return back to the browser.
 
-            System.Text.StringBuilder jsonString = new System.Text.StringBuilder();
+            StringBuilder jsonString = new StringBuilder();
             // Only the script ID is string-encoded; the callback is limited by IsCallbackName. A
             // missing OnComplete gives an output that starts with "(".
             jsonString.AppendFormat("{0}( \"{1}\"", onComplete, HttpUtility.JavaScriptStringEncode(scriptID));

@@ -70,7 +70,7 @@ namespace TELTATRO.WebServiceKit
             string localUrl = context.Request.Url.ToString();
             // If ".asmx" is absent, serviceIndex is -1 and Substring takes the first four
             // characters of the url.
-            int serviceIndex = localUrl.IndexOf(".asmx", System.StringComparison.InvariantCultureIgnoreCase);
+            int serviceIndex = localUrl.IndexOf(".asmx", StringComparison.InvariantCultureIgnoreCase);
             string asmxPath = localUrl.Substring(0, serviceIndex + ".asmx".Length);
             mRequestUrl = new Url(asmxPath);
         }

@@ -136,7 +136,7 @@ namespace TELTATRO.WebServiceKit
         {
             // Any value that GetBooleanValue cannot read as a boolean, and a missing key, give
             // false.
-            return TELTATRO.CoreKit.Value.GetBooleanValue( LookupAttributeString( prop, null ), false );
+            return Value.GetBooleanValue( LookupAttributeString( prop, null ), false );
         }
 
         /// <summary>
@@ -145,13 +145,9 @@ namespace TELTATRO.WebServiceKit
         /// </summary>
         public virtual string LookupAttributeString(string prop, string def)
         {
-            string ret;
             PropertyPath path = new PropertyPath("attribute", prop);
             // The default passes through GetStringValue as well as any stored value.
-            ret = (string)TELTATRO.CoreKit.Value.GetStringValue(
-                this.TryGetProperty(path, null), def);
-
-            return ret;
+            return Value.GetStringValue(TryGetProperty(path, null), def);
         }
 
         /// <summary>
